@@ -64,7 +64,7 @@ namespace quanoTec.PDV.Componentes
             {
                 using (var db = new MySqlConnection(conexao))
                     db.Open();
-                File.WriteAllText(arquivo, AC.StringConexao = conexao);
+                AC.StringConexao = conexao;
                 return true;
             }
             catch (Exception ex)
@@ -81,7 +81,10 @@ namespace quanoTec.PDV.Componentes
                 return true;
             var form = new frmConfigurarConexaoDB();
             form.texto.Text = conexao ?? "Server=localhost;Database=pdv;User ID=;Password=";
-            return form.ShowDialog() == DialogResult.OK;
+            if (form.ShowDialog() != DialogResult.OK)
+                return false;
+            File.WriteAllText(arquivo, AC.StringConexao);
+            return true;
         }
     }
 }
